@@ -254,15 +254,25 @@ namespace VOWHelper
                 using (new CenterWindowDialog(this))
                 if (MessageBox.Show(this, question, "Confirm delete and unlock", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
                 {
+                    _infoMutex.WaitOne();
                     var wfi = _fileInfos[fileName];
+                    _infoMutex.ReleaseMutex();
                     var folderPath = Path.GetDirectoryName(fileName);
                     try
                     {
                         string discardUri = this._endPoint + "/api/attachment/" + wfi.uuid + "/helperunlock?token=" + this.Token;
                         HttpContent emptyContent = null;
                         // The server is asked to unlock first. The local copy, its grid row and
-                        // its DB row are removed only if that call does not throw.
+                        // its DB row are removed only if that call answers OK.
                         HttpResponseMessage response = await _client.PutAsync(discardUri, emptyContent);
+
+                        if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                        {
+                            using (var centreParent = new CenterWindowDialog(this))
+                                MessageBox.Show(this, response.ReasonPhrase, "Error unlocking the file on VOW");
+
+                            return;
+                        }
 
                         // Remove the file from the display and DB.
                         DeleteFileFromGridAndDb(fileName);
@@ -313,7 +323,6 @@ namespace VOWHelper
                         // Substring(5) skips the "open " prefix.
                         vowStartCmd = cmd.Substring(5);
                     }
-                    pipeServer.Close();
                 }
                 // Catch the IOException that is raised if the pipe is broken
                 // or disconnected.
@@ -322,6 +331,11 @@ namespace VOWHelper
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    // Closed whatever the read did, or the next single-instance pipe can't be made.
+                    pipeServer.Close();
                 }
 
                 if (vowStartCmd != null)
@@ -332,6 +346,11 @@ namespace VOWHelper
                     // one or more file names. Each file name carries a two-character prefix, where
                     // "e:" sets hasEditId.
                     var urlCmds = vowStartCmd.Split(',');
+                    if (urlCmds.Length < 3 || urlCmds[0].Length < 5 || urlCmds[1].Length < 4 || urlCmds.Skip(2).Any(name => name.Length < 2))
+                    {
+                        form.appendStatusText("Ignoring request \"" + vowStartCmd + "\": it is not an entity type, an id and prefixed file names");
+                        continue;
+                    }
 
                     // The first five characters of the field are dropped. An empty remainder maps
                     // to company and "jobs" maps to valuations, so entityTypeUrl is never empty
@@ -426,7 +445,8 @@ namespace VOWHelper
         public void addFileUuid(string fileName, string uuid)
         {
             // An existing entry for the same path is replaced, so a re-download keeps one entry
-            // with the latest uuid.
+            // with the latest uuid. The sync below inserts only paths not yet on the grid, so the
+            // DB row takes the new uuid here.
             _infoMutex.WaitOne();
             WatchedFileInfo wfi;
             wfi.uuid = uuid;
@@ -434,6 +454,8 @@ namespace VOWHelper
             if (_fileInfos.ContainsKey(fileName))
             {
                 _fileInfos.Remove(fileName);
+                DbAccess.Instance.ExecuteSQLWithParams("update files set uuid=@uuid where path=@path",
+                    new Dictionary<string, Object> { { "@path", fileName }, { "@uuid", uuid } });
             }
             _fileInfos.Add(fileName, wfi);
             // The mutex must be released before the sync. SyncInfosToDataGrid invokes onto the UI
@@ -469,7 +491,7 @@ namespace VOWHelper
                 // attachments in it.
                 foreach (DataGridViewRow row in dataGridView.Rows)
                 {
-                    if (row.Cells[0].Value.ToString().StartsWith(folderPath))
+                    if (Path.GetDirectoryName(row.Cells[0].Value.ToString()) == folderPath)
                     {
                         sameParentCount++;
                     }
@@ -624,7 +646,9 @@ namespace VOWHelper
                     // required.  Or something.
                     formData.Add(content, "\"file\"", filename);
 
+                    _infoMutex.WaitOne();
                     var wfi = _fileInfos[fileName];
+                    _infoMutex.ReleaseMutex();
                     string postUri = this._endPoint + "/api/attachment/" + wfi.uuid + "/replace?token=" + this.Token;
                     appendStatusText("posting to " + this._endPoint + "/api/attachment/" + wfi.uuid + "/replace");
                     // The file is replaced first and unlocked second. A non-OK status from either
@@ -675,9 +699,13 @@ namespace VOWHelper
                 using (var centreParent = new CenterWindowDialog(this))
                     MessageBox.Show(this, "Couldn't push " + fileName + " back to the server.\n\nAre you still editing it?", "Failed to push back to the server", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 upp.Close();
+                appendStatusText(ex.Message);
+                appendStatusText(ex.StackTrace);
+                using (var centreParent = new CenterWindowDialog(this))
+                    MessageBox.Show(this, "Couldn't push " + fileName + " back to the server.\n\n" + ex.Message, "Failed to push back to the server", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
         }

@@ -35,7 +35,7 @@ namespace VOWHelper
 
         /// <summary>
         /// Returns false when no helper listens within the timeout. A null message connects and
-        /// sends nothing, because an "open " with nothing after it would throw in ServerThread.
+        /// sends nothing: a start with no request has nothing to hand on.
         /// </summary>
         private static bool SendToHelper(string message, int timeout)
         {

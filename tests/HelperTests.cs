@@ -146,10 +146,10 @@ namespace VOWHelper.Tests
             return rows;
         }
 
-        /// <summary>As a second start of the program does.</summary>
-        public void Request(string request)
+        /// <summary>As a second start of the program does, with the request or with none.</summary>
+        public void Request(params string[] request)
         {
-            typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[] { new[] { request } });
+            typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[] { request });
         }
 
         /// <summary>Puts the file on the server, opens it with the request, and edits it.</summary>
@@ -257,6 +257,23 @@ namespace VOWHelper.Tests
             helper.Request("type=jobs,fid=42,a:../../../photo.jpg");
             Helper.WaitFor(() => helper.Text("activityLog").Contains("Ignoring \"../../../photo.jpg\""));
             Assert.False(File.Exists(Path.Combine(Helper.Home, "photo.jpg")));
+
+            // A start with no request, and requests short of a field, leave the listener serving.
+            // The empty start gives no log line to wait for, so a second lets its pipe close.
+            helper.Request();
+            Thread.Sleep(1000);
+            foreach (var request in new[] { "type=jobs", "type=jobs,fid=,e" })
+            {
+                helper.Request(request);
+                Helper.WaitFor(() => helper.Text("activityLog").Contains("Ignoring request \"" + request + "\""));
+            }
+
+            // Opening a file that is on the grid again keeps its row in the files table with the new lock's uuid.
+            Helper.PutFile(Path.Combine(Helper.ServerFiles, Helper.Kept), "kept");
+            helper.Request("type=,fid=7,e:kept.txt");
+            Helper.WaitFor(() => helper.ServerLogged("locked Company/7/kept.txt as ") != null);
+            uuid = helper.ServerLogged("locked Company/7/kept.txt as ").Split(' ').Last();
+            Helper.WaitFor(() => helper.FilesTable().Contains(Helper.Kept + " " + uuid));
         }
 
         [Fact]
@@ -290,6 +307,15 @@ namespace VOWHelper.Tests
             string memo = Path.Combine("Company", "3", "memo.txt");
             helper.OpenAndEdit(memo, "type=,fid=3,e:memo.txt");
 
+            // A non-OK answer to the unlock keeps the local file and the row.
+            helper.Type("userToken", "wrong");
+            helper.Click(4, memo);
+            helper.Answer(DialogResult.Yes);
+            helper.Answer(DialogResult.OK);
+            Assert.Contains(memo, helper.Rows());
+            Assert.Equal("edited", File.ReadAllText(Path.Combine(Helper.Vow, memo)));
+
+            helper.Type("userToken", Helper.Token);
             helper.Click(4, memo);
             helper.Answer(DialogResult.Yes);
             Helper.WaitFor(() => !helper.Rows().Contains(memo));
