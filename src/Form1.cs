@@ -315,7 +315,6 @@ namespace VOWHelper
                     string cmd = ss.ReadString();
                     if (cmd.StartsWith("stop"))
                     {
-                        pipeServer.Close();
                         continue;
                     }
                     if (cmd.StartsWith("open"))

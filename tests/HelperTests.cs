@@ -161,6 +161,18 @@ namespace VOWHelper.Tests
             File.WriteAllText(Path.Combine(Vow, path), "edited");
         }
 
+        /// <summary>Clicks the column with a wrong token and answers the refusal: the row and the edited file stay.</summary>
+        public void ClickRefused(int column, string path)
+        {
+            Type("userToken", "wrong");
+            Click(column, path);
+            Answer(DialogResult.Yes);
+            Answer(DialogResult.OK);
+            Assert.Contains(path, Rows());
+            Assert.Equal("edited", File.ReadAllText(Path.Combine(Vow, path)));
+            Type("userToken", Token);
+        }
+
         /// <summary>Clicks a cell of the row that shows the path, as the grid does.</summary>
         public void Click(int column, string path)
         {
@@ -283,15 +295,9 @@ namespace VOWHelper.Tests
             helper.OpenAndEdit(deed, "type=sales,fid=5,e:deed.txt");
 
             // A non-OK answer, here to a wrong token, keeps the local file and the row.
-            helper.Type("userToken", "wrong");
-            helper.Click(1, deed);
-            helper.Answer(DialogResult.Yes);
-            helper.Answer(DialogResult.OK);
-            Assert.Contains(deed, helper.Rows());
-            Assert.Equal("edited", File.ReadAllText(Path.Combine(Helper.Vow, deed)));
+            helper.ClickRefused(1, deed);
             Assert.Equal("original", File.ReadAllText(Path.Combine(Helper.ServerFiles, deed)));
 
-            helper.Type("userToken", Helper.Token);
             helper.Click(1, deed);
             helper.Answer(DialogResult.Yes);
             Helper.WaitFor(() => !helper.Rows().Contains(deed));
@@ -308,14 +314,7 @@ namespace VOWHelper.Tests
             helper.OpenAndEdit(memo, "type=,fid=3,e:memo.txt");
 
             // A non-OK answer to the unlock keeps the local file and the row.
-            helper.Type("userToken", "wrong");
-            helper.Click(4, memo);
-            helper.Answer(DialogResult.Yes);
-            helper.Answer(DialogResult.OK);
-            Assert.Contains(memo, helper.Rows());
-            Assert.Equal("edited", File.ReadAllText(Path.Combine(Helper.Vow, memo)));
-
-            helper.Type("userToken", Helper.Token);
+            helper.ClickRefused(4, memo);
             helper.Click(4, memo);
             helper.Answer(DialogResult.Yes);
             Helper.WaitFor(() => !helper.Rows().Contains(memo));
