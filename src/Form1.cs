@@ -37,7 +37,7 @@ namespace VOWHelper
 
         private static Mutex _infoMutex = null;
 
-        private static VowHttpClient _client = new VowHttpClient(
+        private static HttpClient _client = new HttpClient(
             new HttpClientHandler
             {
                 AutomaticDecompression = System.Net.DecompressionMethods.GZip |
