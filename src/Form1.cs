@@ -80,11 +80,11 @@ namespace VOWHelper
             this.Text = $"VOW attachment helper v{System.Reflection.Assembly.GetEntryAssembly().GetName().Version}";
 
             // Set defaults and restore persisted values
-            string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // The Personal special folder is the user's Documents folder. These category folder
             // names must match the capitalised entity type that ServerThread builds, such as
             // "Valuations".
-            string fileStore = Path.Combine(localAppData, "VOW");
+            string fileStore = Path.Combine(documentsFolder, "VOW");
             this.fileLocation.Text = fileStore;
             var valuationFileStore = Path.Combine(fileStore, "Valuations");
             var salesFileStore = Path.Combine(fileStore, "Sales");
@@ -305,7 +305,6 @@ namespace VOWHelper
                 NamedPipeServerStream pipeServer =
                         new NamedPipeServerStream("vow-edit-pipe", PipeDirection.InOut, 1);
 
-                int threadId = Thread.CurrentThread.ManagedThreadId;
                 string vowStartCmd = null;
                  
                 try
