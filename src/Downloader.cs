@@ -13,7 +13,7 @@ namespace VOWHelper
     /// </summary>
     public class Downloader
     {
-        private static HttpClient _client = new HttpClient(new HttpClientHandler());
+        private static HttpClient _client = new HttpClient();
 
         private Form1 form;
         private string serverName;
